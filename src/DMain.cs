@@ -101,13 +101,10 @@ namespace PRIDEZO.DAL
             catch (Exception ex)
             {
                 PRIDEZO.Common.Log.WriteLog(ex, "SQL:" + sql);
-                return null;
-            }
-            finally
-            {
-                // The finally block closes the access object before the reader is returned, so the
-                // caller may get a reader whose connection is already closed.
+                // Closed only on failure: the returned reader closes the connection when the
+                // caller closes it.
                 ica.Close();
+                return null;
             }
             return reader;
         }

@@ -20,6 +20,7 @@ namespace PRIDEZO.DAL
         private const int FlushSqlsCount = 10;
         private static DSqlLogger sl = null;
         private static List<String> sqls = null;
+        private static Object instanceLock = new Object();
         private String ConnectionString = PRIDEZO.Common.Config.GetLogConnectionString();
         private Object x = new Object();
         public DSqlLogger()
@@ -49,16 +50,18 @@ namespace PRIDEZO.DAL
         }
 
         /// <summary>
-        /// The null check is not locked, so two threads arriving together can each construct an
-        /// instance and each start its own timer.
+        /// The null check is locked, so only one instance, with one timer, is ever built.
         /// </summary>
         public static DSqlLogger GetInstance()
         {
-            if (sl == null)
+            lock (instanceLock)
             {
-                sl = new DSqlLogger();
+                if (sl == null)
+                {
+                    sl = new DSqlLogger();
+                }
+                return sl;
             }
-            return sl;
         }
 
         /// <summary>
@@ -88,14 +91,17 @@ namespace PRIDEZO.DAL
                     entity.Params.Replace("'", "''"),
                     entity.IsStoredProcedure,
                     DateTime.Now.ToString("s"));
-            GetSqlEntitiesInstance();
-            // The add happens outside the lock, so it can run while Flush is walking the same list
-            // on the timer thread.
-            sqls.Add(insertcommand);
-            // With a threshold of 10, the tenth queued statement triggers a flush.
-            if (sqls.Count >= FlushSqlsCount)
+            // The add and the count check share Flush's lock, so no statement is added while Flush
+            // walks and clears the list on the timer thread.
+            lock (x)
             {
-                Flush();
+                GetSqlEntitiesInstance();
+                sqls.Add(insertcommand);
+                // With a threshold of 10, the tenth queued statement triggers a flush.
+                if (sqls.Count >= FlushSqlsCount)
+                {
+                    Flush();
+                }
             }
         }
 
@@ -147,12 +153,12 @@ namespace PRIDEZO.DAL
                 }
                 catch (Exception ex)
                 {
+                    // The original failure is logged first, since tran is still null when Open or
+                    // BeginTransaction throws.
+                    Log.WriteLog(ex, "在执行Flush时出错");
                     try
                     {
-                        // If Open or BeginTransaction throws, tran is still null, so this call
-                        // throws and the inner catch logs the original failure.
                         tran.Rollback();
-                        Log.WriteLog(ex, "在执行Flush时出错");
                     }
                     catch (Exception ex1)
                     {

@@ -1,0 +1,1 @@
+CREATE TABLE IF NOT EXISTS [Log] (Command TEXT, Params TEXT, IsStoredProcedure TEXT, AddTime TEXT);
