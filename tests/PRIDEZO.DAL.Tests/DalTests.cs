@@ -4,6 +4,7 @@ using System.Data;
 using System.Data.SQLite;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using PRIDEZO.Common;
 using PRIDEZO.DAL;
 using Xunit;
@@ -119,6 +120,12 @@ namespace PRIDEZO.DAL.Tests
             DMain.GetScalar(Quoted);
             DSqlLogger.GetInstance().Flush();
             Assert.Equal(before + 11, TestLog.Count(Quoted));
+
+            // Statements logged on other threads while a flush runs are neither dropped nor lost.
+            before = TestLog.Count("select 'parallel'");
+            Parallel.For(0, 400, i => DMain.GetScalar("select 'parallel'"));
+            DSqlLogger.GetInstance().Flush();
+            Assert.Equal(before + 400, TestLog.Count("select 'parallel'"));
         }
 
         [Fact]
