@@ -32,6 +32,9 @@ namespace PRIDEZO.DAL
             // ten minutes.
             t.Interval = FlushTimeOut * 1000;
             t.Enabled = true;
+            // The finalizer does not run at process exit, so the statements still queued are
+            // flushed here instead.
+            AppDomain.CurrentDomain.ProcessExit += delegate { Flush(); };
         }
         private void timer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
@@ -167,9 +170,11 @@ namespace PRIDEZO.DAL
                 }
                 finally
                 {
-                    // If the constructor throws, connection is null and Close throws out of the
-                    // finally block.
-                    connection.Close();
+                    // If the constructor throws, connection is null and there is nothing to close.
+                    if (connection != null)
+                    {
+                        connection.Close();
+                    }
                 }
             }
         }
