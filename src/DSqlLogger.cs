@@ -22,7 +22,7 @@ namespace PRIDEZO.DAL
         private static List<String> sqls = null;
         private static Object instanceLock = new Object();
         private String ConnectionString = PRIDEZO.Common.Config.GetLogConnectionString();
-        private Object x = new Object();
+        private Object flushLock = new Object();
         public DSqlLogger()
         {
             System.Timers.Timer t = new System.Timers.Timer();
@@ -96,7 +96,7 @@ namespace PRIDEZO.DAL
                     DateTime.Now.ToString("s"));
             // The add and the count check share Flush's lock, so no statement is added while Flush
             // walks and clears the list on the timer thread.
-            lock (x)
+            lock (flushLock)
             {
                 GetSqlEntitiesInstance();
                 sqls.Add(insertcommand);
@@ -110,7 +110,7 @@ namespace PRIDEZO.DAL
 
         public void Flush()
         {
-            lock (x)
+            lock (flushLock)
             {
                 StringBuilder sb = new StringBuilder();
                 List<String> sql = GetSqlEntitiesInstance();

@@ -10,7 +10,7 @@ namespace PRIDEZO.Common
     /// </summary>
     public class Log
     {
-        private static Object x = new Object();
+        private static Object writeLock = new Object();
 
         public static void WriteLog(String sql, Exception ex)
         {
@@ -42,7 +42,7 @@ namespace PRIDEZO.Common
         /// </summary>
         private static void Write(String text)
         {
-            lock (x)
+            lock (writeLock)
             {
                 File.AppendAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Log.txt"),
                     DateTime.Now.ToString("s") + " " + text + Environment.NewLine);
