@@ -27,8 +27,7 @@ namespace PRIDEZO.DAL
 
         private static void ica_OnRunSql(SqlEntity sqlEntity)
         {
-            DSqlLogger sl = DSqlLogger.GetInstance();
-            sl.Add(sqlEntity);
+            DSqlLogger.GetInstance().Add(sqlEntity);
         }
 
         /// <summary>
@@ -158,8 +157,7 @@ namespace PRIDEZO.DAL
                 // before Close; a rowid above Int32.MaxValue makes Parse throw, and the method
                 // then returns -1.
                 ica.CommandString = "select last_insert_rowid()";
-                Int32 id = Int32.Parse(ica.GetScalar().ToString());
-                return id;
+                return Int32.Parse(ica.GetScalar().ToString());
             }
             catch (Exception ex)
             {
