@@ -115,10 +115,8 @@ namespace PRIDEZO.DAL
         /// <returns>bool</returns>
         public static bool Run(String SQL)
         {
-          
-                ICommonAccess ica = GetObj();
-                 ica.CommandString = SQL;
-          
+            ICommonAccess ica = GetObj();
+            ica.CommandString = SQL;
             try
             {
                 // The single statement runs inside a transaction that is rolled back on error, and
